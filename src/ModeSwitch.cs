@@ -37,8 +37,29 @@ namespace MS.Internal.Hoolie
         {
         }
 
+        /// <summary>
+        /// Sets up the mode switch timer and the wake-up listener, and follows the system
+        /// recognizer's state.
+        /// </summary>
         internal static void Initialize()
         {
+            modeSwitchTimer = new Timer();
+            modeSwitchTimer.Interval = cModeSwitchChangeTimeout;
+            modeSwitchTimer.Tick += new EventHandler(ModeSwitchTimeout);
+
+            wakeupRule = new Rule(Common.Strings.WakeupRuleName);
+            wakeupRule.Phrases.Add(Common.Strings.WakeupRule0);
+            wakeupGrammar = new SrgsGrammar();
+            wakeupGrammar.Rules.Add(wakeupRule);
+
+            localRecognizer = new LocalRecognizer();
+            localRecognizer.LoadGrammar(wakeupGrammar);
+            localRecognizer.Recognition += new RecognitionEventHandler(WakeupRecoEventHandler);
+            localRecognizer.RecognitionRejected += new RecognitionEventHandler(RejectedRecoEventHandler);
+            localRecognizer.NoRecognition += new RecognitionEventHandler(NoRecoEventHandler);
+            localRecognizer.RecognizeProgressChanged += new RecognizeProgressChangedEventHandler(RecognizeProgressChanged);
+
+            Common.GetRecognizer().StateChanged += new RecognizerStateChangedEventHandler(HubStateChangedEventHandler);
         }
 
         /// <summary>
@@ -203,8 +224,7 @@ namespace MS.Internal.Hoolie
                 // so quick state flips collapse into the last one.
                 StopModeSwitchTimer();
                 queuedMode = mode;
-                // modeSwitchTimer must already be set up; it is never assigned in this class, so
-                // here it would be null.
+                // modeSwitchTimer is set up by Initialize.
                 modeSwitchTimer.Start();
                 bModeSwitchTimerRunning = true;
                 return;

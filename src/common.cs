@@ -174,6 +174,10 @@ namespace MS.Internal.Hoolie
         /// </summary>
         public static SystemRecognizer GetRecognizer() 
         {
+            if (sysReco == null)
+            {
+                sysReco = new SystemRecognizer();
+            }
             return sysReco;
         }
 

@@ -30,6 +30,26 @@ namespace MS.Internal.Hoolie.UI
             barsDimmed = false;
         }        
         
+        /// <summary>
+        /// Builds the ring of NumAudioBarsInList bars, all of them displayed from the base, with
+        /// the next volume going into the bar after the base.
+        /// </summary>
+        internal static void Initialize()
+        {
+            numAudioBarsInList = HoolieUI.HoolieUIShape.NumAudioBarsInList;
+            barDisplayBase = new AudioBar(barsDimmed);
+            barDisplayBase.NextElement = barDisplayBase;
+            barDisplayBase.PreviousElement = barDisplayBase;
+            for (int i = 1; i < numAudioBarsInList; i++)
+            {
+                barDisplayBase.NewInsertAfter();
+            }
+            numValidVolumeBars = numAudioBarsInList;
+            barInsert = barDisplayBase.NextElement;
+            meterRectangle = HoolieUI.HoolieUIShape.RectMeter;
+            sleepBars = new SleepBars();
+        }
+
         private static void DeleteLinkedList(AudioBar listHead)
         {
             AudioBar current = listHead;

@@ -739,9 +739,7 @@ namespace MS.Internal.Hoolie.UI
 
         private void menuItemExit_Click(object sender, EventArgs e)
         {
-            this.ShowMicrophoneBar(false, true);
-            trayIcon.Visible = false;
-            Application.Exit();
+            this.ShutdownUI();
         }
 
         private void menuItemMicOff_Click(object sender, EventArgs e)
@@ -767,7 +765,7 @@ namespace MS.Internal.Hoolie.UI
         protected void MenuPopupEventHandler(object sender, EventArgs e)
         {
             MenuItem item = new MenuItem();
-            item = this.menuItemSpeechSleeping;
+            item = (ModeSwitch.CurrentMode == ModeSwitch.Modes.On) ? this.menuItemSpeechOn : ((ModeSwitch.CurrentMode == ModeSwitch.Modes.Off) ? this.menuItemSpeechOff : this.menuItemSpeechSleeping);
             this.menuItemSpeechOn.Checked = item == this.menuItemSpeechOn;
             this.menuItemSpeechOff.Checked = item == this.menuItemSpeechOff;
             this.menuItemSpeechSleeping.Checked = item == this.menuItemSpeechSleeping;
@@ -874,6 +872,8 @@ namespace MS.Internal.Hoolie.UI
             sleepToOnTimer = new Timer();
             sleepToOnTimer.Interval = 500;
             sleepToOnTimer.Tick += new EventHandler(HoolieUI.WakeUpAsynchronously);
+            // Mono sends no WM_SIZE when the form is first shown, so the bar fades in from here.
+            this.ShowMicrophoneBar(true, true);
         }
 
         /// <summary>
@@ -1316,6 +1316,8 @@ namespace MS.Internal.Hoolie.UI
         private static void WakeUpAsynchronously(object obj, EventArgs ea)
         {
             sleepToOnTimer.Stop();
+            ModeSwitch.SwitchModes(ModeSwitch.Modes.On, true);
+            TextFeedback.ActionFeedback = null;
         }
 
         internal void WakeUpUI()
@@ -1406,7 +1408,7 @@ namespace MS.Internal.Hoolie.UI
                     flag = true;
                     break;
             }
-            if (flag)
+            if (flag && ((this.caretTracker == null) || (this.caretTracker.IPTrackerWindowProc(msg) == 0)))
             {
                 base.WndProc(ref msg);
             }
@@ -1490,6 +1492,7 @@ namespace MS.Internal.Hoolie.UI
             private bool isPinned;
             private bool isTrackingIP;
             private bool isTrackingPaused;
+            private IPTracker ipTracker;
 
             internal HoolieIPTracker()
             {
@@ -1567,6 +1570,9 @@ namespace MS.Internal.Hoolie.UI
             {
                 if (!this.bDisableCaretTracking)
                 {
+                    this.ipTracker = new IPTracker(hwnd);
+                    IPTracker.CaretMoved += delegate(object sender, IPTracker.CaretChangedEventArgs e) { this.SetCaretPosition(e.Location); };
+                    this.ipTracker.StartTracking();
                     this.isTrackingIP = true;
                     this.isTrackingPaused = false;
                 }
@@ -1585,6 +1591,7 @@ namespace MS.Internal.Hoolie.UI
                 if (this.isTrackingIP && !this.isTrackingPaused)
                 {
                     this.isTrackingPaused = true;
+                    this.ipTracker.PauseTracking();
                 }
             }
 
@@ -1602,7 +1609,16 @@ namespace MS.Internal.Hoolie.UI
                 {
                     this.isTrackingPaused = false;
                     this.isPinned = false;
+                    this.ipTracker.ResumeTracking();
                 }
+            }
+
+            /// <summary>
+            /// Hands a window message to the caret tracker; nonzero when it handled it.
+            /// </summary>
+            internal int IPTrackerWindowProc(Message m)
+            {
+                return (this.ipTracker != null) ? this.ipTracker.IPTrackerWindowProc(m) : 0;
             }
 
             /// <summary>
@@ -1655,6 +1671,10 @@ namespace MS.Internal.Hoolie.UI
             internal void StopCaretTracking()
             {
                 this.isTrackingIP = false;
+                if (this.ipTracker != null)
+                {
+                    this.ipTracker.EndTracking();
+                }
             }
 
             /// <summary>
@@ -2341,6 +2361,61 @@ namespace MS.Internal.Hoolie.UI
             internal static readonly int VolumeBarHeight;
 
             /// <summary>
+            /// The layout of the 334 x 76 bar: the mic button in the left round end with the spinner
+            /// ring around it; the text with "Correct it" and "Delete it" under it in the middle;
+            /// pin, min and close along the top right, the mode text and mode button under them, and
+            /// the meter or the sleep lights under those. The mode menu rectangles get their sizes
+            /// from MeasureModeMenuRectangles.
+            /// </summary>
+            static HoolieUIShape()
+            {
+                MicButtonX = 7;
+                MicButtonY = 8;
+                MicButtonWidth = 60;
+                MicButtonHeight = 60;
+                ptMicButton = new Point(MicButtonX, MicButtonY);
+                RectMicButton = new Rectangle(MicButtonX, MicButtonY, MicButtonWidth, MicButtonHeight);
+                RectSpinner = new Rectangle(MicButtonX - 3, MicButtonY - 3, MicButtonWidth + 6, MicButtonHeight + 6);
+                TextHeight = 42;
+                RectText = new Rectangle(76, 6, 120, TextHeight);
+                RectCorrectButton = new Rectangle(76, 52, 58, 16);
+                RectDeleteButton = new Rectangle(138, 52, 58, 16);
+                BorderButtonY = 10;
+                BorderButtonWidth = 16;
+                BorderButtonHeight = 14;
+                PinButtonX = 250;
+                MinButtonX = 272;
+                CloseButtonX = 294;
+                RectPinButton = new Rectangle(PinButtonX, BorderButtonY, BorderButtonWidth, BorderButtonHeight);
+                RectMinButton = new Rectangle(MinButtonX, BorderButtonY, BorderButtonWidth, BorderButtonHeight);
+                RectCloseButton = new Rectangle(CloseButtonX, BorderButtonY, BorderButtonWidth, BorderButtonHeight);
+                RectModeSwitchMenuOpen = new Rectangle(200, 28, 102, 18);
+                RectModeSwitchMenuClosed = new Rectangle(262, 28, 40, 18);
+                RectModeMenuOn = RectModeMenuOff = RectModeMenuSleep = new Rectangle(200, 28, 0, 18);
+                RectModeMenuSeparatorLeft = RectModeMenuSeparatorRight = new Rectangle(200, 28, 0, 18);
+                RectModeButton = new Rectangle(304, 30, 14, 14);
+                NumAudioBarsInList = 16;
+                MeterLeftBoundary = 206;
+                MeterTopBoundary = 50;
+                MeterHeight = 18;
+                MeterDrawingWidth = (NumAudioBarsInList * 5) - 1;
+                VolumeBarHeight = MeterHeight;
+                BarsLeftBoundary = MeterLeftBoundary;
+                RectMeter = new Rectangle(MeterLeftBoundary, MeterTopBoundary, MeterDrawingWidth, MeterHeight);
+                NumSleepLights = 5;
+                LightWidth = 12;
+                SleepBarsLeftBoundary = MeterLeftBoundary;
+                SleepBarsTopY = 54;
+                SleepBarsDrawingWidth = 80;
+                SleepBarsRectHeight = 10;
+                RectSleepBars = new Rectangle(SleepBarsLeftBoundary, SleepBarsTopY, SleepBarsDrawingWidth, SleepBarsRectHeight);
+                // One line for each ArrowOrientation: TopLeft, TopRight, BottomLeft, BottomRight,
+                // CenterLeft, CenterRight.
+                SawtoothStartPoints = new Point[] { new Point(40, 4), new Point(294, 4), new Point(40, 72), new Point(294, 72), new Point(3, 28), new Point(331, 28) };
+                SawtoothEndPoints = new Point[] { new Point(60, 4), new Point(274, 4), new Point(60, 72), new Point(274, 72), new Point(3, 48), new Point(331, 48) };
+            }
+
+            /// <summary>
             /// The window size comes from the background bitmap. The clickable area is a rectangle
             /// plus a circle at each end; FillMode.Winding joins the overlapping parts into one
             /// region, giving the bar its rounded shape.
@@ -2452,6 +2527,7 @@ namespace MS.Internal.Hoolie.UI
             internal void NoRecognitionHandler(object sender, RecognitionEventArgs e)
             {
                 this.HandleRecognitionCase();
+                TextFeedback.WakeUpRecognition(e.Result.Text, TextFeedback.RecognitionType.Failure);
                 HoolieUI.HoolieUIResources.SetTrayIcon(HoolieUI.HoolieUIResources.Images.Failure);
                 HoolieUI.HoolieUIResources.SetButtonImage(HoolieUI.HoolieUIResources.Images.Failure);
                 AudioFeedback.PlaySoundEvent(AudioFeedback.SoundType.NoRecognition);
@@ -2460,6 +2536,7 @@ namespace MS.Internal.Hoolie.UI
             internal void RecognitionHandler(object sender, RecognitionEventArgs e)
             {
                 this.HandleRecognitionCase();
+                TextFeedback.WakeUpRecognition(e.Result.Text, TextFeedback.RecognitionType.Success);
                 HoolieUI.HoolieUIResources.SetTrayIcon(HoolieUI.HoolieUIResources.Images.Success);
                 HoolieUI.HoolieUIResources.SetButtonImage(HoolieUI.HoolieUIResources.Images.Success);
                 AudioFeedback.PlaySoundEvent(AudioFeedback.SoundType.Recognition);
