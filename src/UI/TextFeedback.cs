@@ -47,22 +47,13 @@ namespace MS.Internal.Hoolie.UI
             }
         }
 
+        /// <summary>
+        /// The current mode in words, as the tray shows it: "Speech is On", "Speech is Off" or
+        /// "Speech is Sleeping".
+        /// </summary>
         internal static string ModeWording
         {
-            get
-            {
-                switch (HoolieUI.CurRecoState)
-                {
-                    case HoolieUI.RecoState.Off:
-                        return Common.Strings.strSpeechIs + Common.Strings.strModeSwitchOff;
-
-                    case HoolieUI.RecoState.Sleeping:
-                        return Common.Strings.strSpeechIs + Common.Strings.strModeSwitchSleep;
-
-                    default:
-                        return Common.Strings.strSpeechIsOn;
-                }
-            }
+            get { return Common.Strings.strSpeechIs + HoolieUI.CurRecoState.ToString(); }
         }
 
         internal static string TrainingNag
@@ -86,8 +77,8 @@ namespace MS.Internal.Hoolie.UI
         }
 
         /// <summary>
-        /// Records what a recognizer heard and whether it was recognized; the text is shown in
-        /// the place of the action feedback.
+        /// Records what a recognizer heard and whether it was recognized. The bar shows the text
+        /// after a failure, so the change repaints it like the action feedback does.
         /// </summary>
         internal static void WakeUpRecognition(string text, RecognitionType type)
         {

@@ -69,7 +69,7 @@ namespace System.Speech.Recognition
         /// <summary>
         /// Plays an utterance to a recognizer on the given context, spaced in time: its audio
         /// content (when content is given), one progress event a word with a level computed from
-        /// the word, silence, then the result.
+        /// the word, silence (level 0), then the result.
         /// </summary>
         internal static void Play(SynchronizationContext context, string[] words, Action<AudioContent> content, Action<int> progress, Action result)
         {
@@ -88,6 +88,7 @@ namespace System.Speech.Recognition
                 {
                     Raise(context, delegate { content(AudioContent.Silence); });
                 }
+                Raise(context, delegate { progress(0); });
                 Raise(context, result);
             });
             player.IsBackground = true;
