@@ -9,6 +9,7 @@
 #include <X11/XKBlib.h>
 #include <X11/keysym.h>
 #include <X11/extensions/record.h>
+#include <poll.h>
 #include <pthread.h>
 #include <stdint.h>
 #include <stdlib.h>
@@ -219,6 +220,7 @@ static HOOKPROC hooks[MAX_ENTRIES];
 static Display *recordControl, *recordData;
 static XRecordContext recordContext;
 static pthread_t recordThread;
+static volatile int recording;
 
 static void KeyEventRecorded(XPointer closure, XRecordInterceptData *data)
 {
@@ -256,9 +258,14 @@ static void KeyEventRecorded(XPointer closure, XRecordInterceptData *data)
     XRecordFreeData(data);
 }
 
+/* Hands the recorded key events to KeyEventRecorded until recording stops. */
 static void *RecordKeys(void *unused)
 {
-    XRecordEnableContext(recordData, recordContext, KeyEventRecorded, NULL);
+    struct pollfd data = { ConnectionNumber(recordData), POLLIN, 0 };
+    while (recording) {
+        poll(&data, 1, 100);
+        XRecordProcessReplies(recordData);
+    }
     return NULL;
 }
 
@@ -277,15 +284,19 @@ static int StartRecording(void)
     XFree(range);
     XSync(recordControl, False);
     memset(recordedKeys, 0, sizeof recordedKeys);
-    return recordContext && pthread_create(&recordThread, NULL, RecordKeys, NULL) == 0;
+    if (!recordContext || !XRecordEnableContextAsync(recordData, recordContext, KeyEventRecorded, NULL))
+        return 0;
+    recording = 1;
+    return pthread_create(&recordThread, NULL, RecordKeys, NULL) == 0;
 }
 
 static void StopRecording(void)
 {
-    XRecordDisableContext(recordControl, recordContext);
-    XSync(recordControl, False);
+    recording = 0;
     pthread_join(recordThread, NULL);
+    XRecordDisableContext(recordControl, recordContext);
     XRecordFreeContext(recordControl, recordContext);
+    XSync(recordControl, False);
     XCloseDisplay(recordData);
     XCloseDisplay(recordControl);
 }

@@ -35,11 +35,19 @@ namespace Hoolie.Tests
                     }
                     Settings.MicPinned = false;
                     Settings.MicUILocation = Point.Empty;
-                    uiThread = new Thread(delegate() { Application.Run(HoolieUI.Instance); });
+                    // The bar is created on the UI thread before any other thread touches HoolieUI.
+                    ManualResetEvent created = new ManualResetEvent(false);
+                    uiThread = new Thread(delegate()
+                    {
+                        HoolieUI bar = HoolieUI.Instance;
+                        created.Set();
+                        Application.Run(bar);
+                    });
                     uiThread.SetApartmentState(ApartmentState.STA);
                     uiThread.IsBackground = true;
                     uiThread.Start();
-                    WaitFor(() => HoolieUI.Instance != null && HoolieUI.Instance.IsHandleCreated);
+                    created.WaitOne();
+                    WaitFor(() => HoolieUI.Instance.IsHandleCreated);
                     WaitFor(() => Invoke(() => HoolieUI.Instance.Visible && HoolieUI.Instance.Opacity == 1.0 && HoolieUI.Instance.CaretTracker != null));
                 }
             }

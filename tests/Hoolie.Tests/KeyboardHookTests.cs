@@ -1,0 +1,73 @@
+using System.Collections.Generic;
+using System.Threading;
+using MS.Internal.Hoolie;
+using Xunit;
+
+namespace Hoolie.Tests
+{
+    /// <summary>
+    /// Keys typed on the X display with xdotool, caught by the low-level keyboard hook.
+    /// </summary>
+    public class KeyboardHookTests
+    {
+        private readonly List<KeyboardLLHook.KeyLLEventArgs> keys = new List<KeyboardLLHook.KeyLLEventArgs>();
+
+        private bool KeyDown(object sender, KeyboardLLHook.KeyLLEventArgs e)
+        {
+            lock (this.keys)
+            {
+                this.keys.Add(e);
+            }
+            return true;
+        }
+
+        private KeyboardLLHook.KeyLLEventArgs TypeAndCatch(string keys, int keyValue)
+        {
+            CaretTests.Run("xdotool", "key " + keys);
+            KeyboardLLHook.KeyLLEventArgs caught = null;
+            Bar.WaitFor(() =>
+            {
+                lock (this.keys)
+                {
+                    caught = this.keys.Find(e => e.KeyValue == keyValue);
+                }
+                return caught != null;
+            });
+            return caught;
+        }
+
+        [Fact]
+        public void KeyPressesReachTheHandlerWithTheirModifiers()
+        {
+            KeyboardLLHook hook = new KeyboardLLHook(0);
+            hook.AddOnKeyLLDown(this.KeyDown);
+            KeyboardLLHook.KeyLLEventArgs a = this.TypeAndCatch("a", 0x41);
+            KeyboardLLHook.KeyLLEventArgs c = this.TypeAndCatch("ctrl+c", 0x43);
+            hook.RemoveOnKeyLLDown(this.KeyDown);
+
+            Assert.Equal(0x41, a.KeyData);
+            Assert.Equal(0x100, a.Message);
+            Assert.Equal(0, (int)a.Modifiers);
+            Assert.True(c.Control);
+            Assert.False(c.Shift || c.Alt);
+            Assert.Equal(0x20000043, c.KeyData);
+            Assert.True(c.ScanCode > 0);
+        }
+
+        [Fact]
+        public void RemovingTheLastHandlerUninstallsAndExtraRemovalsDoNotCountBelowZero()
+        {
+            KeyboardLLHook hook = new KeyboardLLHook(0);
+            hook.AddOnKeyLLDown(this.KeyDown);
+            hook.RemoveOnKeyLLDown(this.KeyDown);
+            hook.RemoveOnKeyLLDown(this.KeyDown);
+            CaretTests.Run("xdotool", "key b");
+            Thread.Sleep(300);
+            Assert.Empty(this.keys);
+
+            hook.AddOnKeyLLDown(this.KeyDown);
+            this.TypeAndCatch("d", 0x44);
+            hook.RemoveOnKeyLLDown(this.KeyDown);
+        }
+    }
+}
