@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Reflection;
@@ -69,7 +70,7 @@ namespace Hoolie.Tests
             DateTime end = DateTime.Now.AddMilliseconds(timeoutMilliseconds);
             while (!condition())
             {
-                Assert.True(DateTime.Now < end, "timed out waiting");
+                Assert.True(DateTime.Now < end, "timed out waiting: " + HoolieUI.CurRecoState + " " + HoolieUI.CurRecoStage + " " + TextFeedback.RecognizedText + " " + MS.Internal.Hoolie.Common.GetRecognizer().State);
                 Thread.Sleep(20);
             }
         }
@@ -92,6 +93,19 @@ namespace Hoolie.Tests
         internal static void SetMode(ModeSwitch.Modes mode)
         {
             Invoke(() => ModeSwitch.SwitchModes(mode, true));
+        }
+
+        /// <summary>
+        /// Runs a program (xdotool, say) to its end and gives what it printed.
+        /// </summary>
+        internal static string Run(string program, string arguments)
+        {
+            using (Process process = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output.Trim();
+            }
         }
 
         internal static object Field(object target, string name)

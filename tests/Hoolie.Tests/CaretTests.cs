@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Threading;
@@ -15,15 +16,7 @@ namespace Hoolie.Tests
     /// </summary>
     public class CaretTests : IDisposable
     {
-        internal static string Run(string program, string arguments)
-        {
-            using (Process process = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardOutput = true }))
-            {
-                string output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                return output.Trim();
-            }
-        }
+        private readonly List<Process> windows = new List<Process>();
 
         /// <summary>
         /// Shows a small X window at x, y and gives it the input focus, as switching to another
@@ -32,8 +25,8 @@ namespace Hoolie.Tests
         private void FocusWindowAt(int x, int y)
         {
             string title = "caret" + x + "x" + y;
-            Process.Start("xmessage", "-title " + title + " -geometry +" + x + "+" + y + " " + title);
-            Run("xdotool", "search --sync --name ^" + title + "$ windowfocus --sync");
+            this.windows.Add(Process.Start("xmessage", "-title " + title + " -geometry +" + x + "+" + y + " " + title));
+            Bar.Run("xdotool", "search --sync --name ^" + title + "$ windowfocus --sync");
         }
 
         /// <summary>
@@ -50,7 +43,10 @@ namespace Hoolie.Tests
 
         public void Dispose()
         {
-            Run("bash", "-c \"pkill -f '^xmessage -title caret' || true\"");
+            foreach (Process window in this.windows)
+            {
+                window.Kill();
+            }
             if (Bar.Invoke(() => HoolieUI.Instance.CaretTracker.IsPinned))
             {
                 Bar.Click(HoolieUI.HoolieUIShape.RectPinButton);
@@ -63,7 +59,7 @@ namespace Hoolie.Tests
             HoolieUI bar = Bar.Start();
             Bar.Click(HoolieUI.HoolieUIShape.RectPinButton);
             Point start = Bar.Invoke(() => bar.Location);
-            Run("xdotool", "mousemove " + (start.X + 210) + " " + (start.Y + 18) + " sleep 0.2 mousedown 1 sleep 0.2 mousemove " + (start.X + 230) + " " + (start.Y + 38) + " sleep 0.2 mousemove " + (start.X + 250) + " " + (start.Y + 58) + " sleep 0.2 mouseup 1");
+            Bar.Run("xdotool", "mousemove " + (start.X + 210) + " " + (start.Y + 18) + " sleep 0.2 mousedown 1 sleep 0.2 mousemove " + (start.X + 230) + " " + (start.Y + 38) + " sleep 0.2 mousemove " + (start.X + 250) + " " + (start.Y + 58) + " sleep 0.2 mouseup 1");
             WaitForLocation(bar, new Point(start.X + 40, start.Y + 40));
         }
 

@@ -23,7 +23,7 @@ namespace Hoolie.Tests
 
         private KeyboardLLHook.KeyLLEventArgs TypeAndCatch(string keys, int keyValue)
         {
-            CaretTests.Run("xdotool", "key " + keys);
+            Bar.Run("xdotool", "key " + keys);
             KeyboardLLHook.KeyLLEventArgs caught = null;
             Bar.WaitFor(() =>
             {
@@ -61,7 +61,7 @@ namespace Hoolie.Tests
             hook.AddOnKeyLLDown(this.KeyDown);
             hook.RemoveOnKeyLLDown(this.KeyDown);
             hook.RemoveOnKeyLLDown(this.KeyDown);
-            CaretTests.Run("xdotool", "key b");
+            Bar.Run("xdotool", "key b");
             Thread.Sleep(300);
             Assert.Empty(this.keys);
 
