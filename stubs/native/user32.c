@@ -220,7 +220,7 @@ static HOOKPROC hooks[MAX_ENTRIES];
 static Display *recordControl, *recordData;
 static XRecordContext recordContext;
 static pthread_t recordThread;
-static volatile int recording;
+static volatile int recording, recordingStarted;
 
 static void KeyEventRecorded(XPointer closure, XRecordInterceptData *data)
 {
@@ -228,6 +228,8 @@ static void KeyEventRecorded(XPointer closure, XRecordInterceptData *data)
     KBDLLHOOKSTRUCT key;
     int count = 0, message;
 
+    if (data->category == XRecordStartOfData)
+        recordingStarted = 1;
     if (data->category == XRecordFromServer) {
         unsigned char *event = data->data;
         int type = event[0] & 0x7f;
@@ -284,8 +286,16 @@ static int StartRecording(void)
     XFree(range);
     XSync(recordControl, False);
     memset(recordedKeys, 0, sizeof recordedKeys);
+    recordingStarted = 0;
     if (!recordContext || !XRecordEnableContextAsync(recordData, recordContext, KeyEventRecorded, NULL))
         return 0;
+    /* Keys typed once SetWindowsHookEx has returned are seen: wait for the server's start of data. */
+    XFlush(recordData);
+    for (int waited = 0; !recordingStarted && waited < 2000; waited += 10) {
+        struct pollfd reply = { ConnectionNumber(recordData), POLLIN, 0 };
+        poll(&reply, 1, 10);
+        XRecordProcessReplies(recordData);
+    }
     recording = 1;
     return pthread_create(&recordThread, NULL, RecordKeys, NULL) == 0;
 }

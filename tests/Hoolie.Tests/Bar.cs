@@ -70,7 +70,7 @@ namespace Hoolie.Tests
             DateTime end = DateTime.Now.AddMilliseconds(timeoutMilliseconds);
             while (!condition())
             {
-                Assert.True(DateTime.Now < end, "timed out waiting: " + HoolieUI.CurRecoState + " " + HoolieUI.CurRecoStage + " " + TextFeedback.RecognizedText + " " + MS.Internal.Hoolie.Common.GetRecognizer().State);
+                Assert.True(DateTime.Now < end, "timed out waiting");
                 Thread.Sleep(20);
             }
         }

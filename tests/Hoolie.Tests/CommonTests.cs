@@ -68,6 +68,8 @@ namespace Hoolie.Tests
         [Fact]
         public void GetRecognizerGivesOneInstance()
         {
+            // The bar creates the recognizer on its UI thread, where the recognizer raises its events.
+            Bar.Start();
             Assert.NotNull(Common.GetRecognizer());
             Assert.Same(Common.GetRecognizer(), Common.GetRecognizer());
         }
