@@ -27,7 +27,7 @@ namespace Hoolie.Tests
             {
                 try
                 {
-                    string window = Bar.Run("xdotool", "search --sync --onlyvisible --name \"^Speech Microphone Bar$\"");
+                    string window = Bar.Run("timeout", "20 xdotool search --sync --onlyvisible --name \"^Speech Microphone Bar$\"");
                     Bar.WaitFor(() => Bar.Run("xdotool", "getwindowgeometry " + window).Contains("Position: 300,420 "), 15000);
                 }
                 finally

@@ -26,7 +26,7 @@ namespace Hoolie.Tests
         {
             string title = "caret" + x + "x" + y;
             this.windows.Add(Process.Start("xmessage", "-title " + title + " -geometry +" + x + "+" + y + " " + title));
-            Bar.Run("xdotool", "search --sync --name ^" + title + "$ windowfocus --sync");
+            Bar.Run("timeout", "10 xdotool search --sync --name ^" + title + "$ windowfocus --sync");
         }
 
         /// <summary>
