@@ -307,7 +307,7 @@ namespace MS.Internal.Hoolie
             // With no subscribers the key passes through, because true means the next hook is
             // called.
             return (this.KeyLLDown == null) ? 
-                (true) : (this.KeyLLDown(this,CreateKeyLLEventArgs(raw)));			
+                (true) : (this.InvokeAll(this.KeyLLDown, raw));			
 		}
 
 		/// <summary>
@@ -317,7 +317,21 @@ namespace MS.Internal.Hoolie
         private Boolean OnKeyLLUp(HookEventArgs raw)
 		{
             return (this.KeyLLUp == null) ?
-                (true) : (this.KeyLLUp(this, CreateKeyLLEventArgs(raw)));					
+                (true) : (this.InvokeAll(this.KeyLLUp, raw));					
+		}
+
+		/// <summary>
+		/// Calls every handler; the key passes through only when none of them blocks it.
+		/// </summary>
+		private Boolean InvokeAll(KeyLLEventHandler handlers, HookEventArgs raw)
+		{
+			Boolean result = true;
+			KeyLLEventArgs e = CreateKeyLLEventArgs(raw);
+			foreach (KeyLLEventHandler handler in handlers.GetInvocationList())
+			{
+				result &= handler(this, e);
+			}
+			return result;
 		}
 
       

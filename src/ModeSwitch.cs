@@ -172,6 +172,7 @@ namespace MS.Internal.Hoolie
 
             if (queuedMode != currentMode)
             {
+                currentMode = queuedMode;
                 SetUIMode(queuedMode);
             }
 

@@ -229,7 +229,7 @@ namespace MS.Internal.Hoolie
                 recoIndex++;
                 for (int i = sourceWordIndex + 1; i < sourceWords.Count; i++)
                 {
-                    if (recoWords.Count >= recoIndex) break;
+                    if (recoIndex >= recoWords.Count) break;
 
                     if (sourceWords[i] == recoWords[recoIndex])
                     {

@@ -45,7 +45,7 @@ namespace MS.Internal.Hoolie.UI
         private static bool isEnabled = false;
 
         [DllImport(@"winmm.dll", CharSet=CharSet.Auto)]
-        internal static extern bool PlaySound(string szSound, IntPtr hModule, long dwSoundType);
+        internal static extern bool PlaySound(string szSound, IntPtr hModule, uint dwSoundType);
 
         internal static void PlaySoundEvent(SoundType type)
         {
@@ -55,7 +55,7 @@ namespace MS.Internal.Hoolie.UI
 
                 // The sound plays asynchronously. With SND_NODEFAULT, a missing file plays nothing
                 // instead of the system default sound.
-                PlaySound(wavFilename, IntPtr.Zero, SND_ASYNC | SND_FILENAME | SND_NODEFAULT);
+                PlaySound(wavFilename, IntPtr.Zero, (uint)(SND_ASYNC | SND_FILENAME | SND_NODEFAULT));
             }
         }
 

@@ -231,7 +231,7 @@ namespace MS.Internal.Hoolie.UI
         {
             if (numValidVolumeBars != newBarSize)
             {
-                if (numAudioBarsInList > numValidVolumeBars)
+                if (newBarSize > numValidVolumeBars)
                 {
                     VolumeBarListGrow(insert, (newBarSize - numValidVolumeBars));
                 }

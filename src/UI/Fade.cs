@@ -71,8 +71,10 @@ namespace MS.Internal.Hoolie.UI
             {
                 if (fadeInProgress)
                 {
-                    // A second start during a running fade sets the target opacity immediately.
+                    // A second start during a running fade sets the target opacity immediately, and
+                    // the next tick ends the fade there.
                     form.Opacity = targetOpacity;
+                    currentOpacity = targetOpacity;
                 }
                 else
                 {
@@ -99,6 +101,7 @@ namespace MS.Internal.Hoolie.UI
                 if (fadeInProgress)
                 {
                     form.Opacity = 0;
+                    currentOpacity = 0;
                 }
                 else
                 {

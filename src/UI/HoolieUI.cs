@@ -1226,11 +1226,12 @@ namespace MS.Internal.Hoolie.UI
         }
 
         /// <summary>
-        /// Does nothing when the spinner is already running or before the timer exists. Restarting
-        /// at 315 keeps the stop point in line with the start.
+        /// A spinner already running keeps turning and drops a queued stop; nothing starts before
+        /// the timer exists. Restarting at 315 keeps the stop point in line with the start.
         /// </summary>
         internal static void StartProcessingSpinner()
         {
+            isSpinnerStopQueued = false;
             if (!isSpinnerActive && (processingTimer != null))
             {
                 isSpinnerActive = true;
@@ -1514,8 +1515,8 @@ namespace MS.Internal.Hoolie.UI
 
             /// <summary>
             /// Moves the bar so the visible popout stays inside the working area. It shifts up if
-            /// the popout would hang below the bottom, and down if the popout would start above y =
-            /// 0.
+            /// the popout would hang below the bottom, and down if the popout would start above the
+            /// top.
             /// </summary>
             private void AdjustUIPositionForPopout(ref Point pt)
             {
@@ -1527,17 +1528,17 @@ namespace MS.Internal.Hoolie.UI
                         // Example: a working area 1000 high, a bar at y = 900 that is 76 high, and
                         // a 100-high popout give a bottom of 1076, so the bar moves up by 76.
                         int bottom = pt.Y + HoolieUI.Instance.Height + HoolieUI.Instance.recoPopout.Height;
-                        if (bottom > workingArea.Height)
+                        if (bottom > workingArea.Bottom)
                         {
-                            pt.Y -= bottom - workingArea.Height;
+                            pt.Y -= bottom - workingArea.Bottom;
                         }
                     }
                     else
                     {
                         int popoutTop = pt.Y - HoolieUI.Instance.recoPopout.Height;
-                        if (popoutTop < 0)
+                        if (popoutTop < workingArea.Top)
                         {
-                            pt.Y -= popoutTop;
+                            pt.Y += workingArea.Top - popoutTop;
                         }
                     }
                 }
@@ -1545,8 +1546,8 @@ namespace MS.Internal.Hoolie.UI
 
             /// <summary>
             /// Goes by the bar's far corner including the 25 px cushion. Running past the right
-            /// edge gives TopRight, and running past the bottom gives BottomLeft. When both happen,
-            /// BottomLeft wins, so this method never returns BottomRight.
+            /// edge gives TopRight, running past the bottom gives BottomLeft, and both give
+            /// BottomRight.
             /// </summary>
             private HoolieUI.ArrowOrientation CalculateOrientation(Point pt)
             {
@@ -1561,7 +1562,7 @@ namespace MS.Internal.Hoolie.UI
                 }
                 if (bottomEdge > workingArea.Location.Y + workingArea.Height)
                 {
-                    orientation = HoolieUI.ArrowOrientation.BottomLeft;
+                    orientation = (orientation == HoolieUI.ArrowOrientation.TopRight) ? HoolieUI.ArrowOrientation.BottomRight : HoolieUI.ArrowOrientation.BottomLeft;
                 }
                 return orientation;
             }

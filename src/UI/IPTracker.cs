@@ -145,7 +145,7 @@ namespace MS.Internal.Hoolie.UI
                 // WParam packs the caret point as two signed 16-bit halves. For example,
                 // 0x00C80064 gives x = 100 and y = 200, and 0xFFFF gives -1 so multi-monitor
                 // coordinates can be negative.
-                int val = (int)m.WParam;
+                int val = unchecked((int)m.WParam.ToInt64());
                 short xVal = (short) (val & 0xffff);
                 short yVal = (short) ((val >> 16) & 0xffff);
                 r = new Point(xVal, yVal);
@@ -154,29 +154,32 @@ namespace MS.Internal.Hoolie.UI
                 // caret is still visible.
                 if (r != this.ptLastCaret)
                 {
-                    if (c != null)
+                    CaretChangedHandler moved = c;
+                    if (moved != null)
                     {
-                        c(this, new CaretChangedEventArgs(r, true));
+                        moved(this, new CaretChangedEventArgs(r, true));
                     }
 
                     ptLastCaret = r;
                 }
                 else
                 {
-                    if (d != null)
+                    CaretChangedHandler visible = d;
+                    if (visible != null)
                     {
-                        d(this, new CaretChangedEventArgs(r, true));
+                        visible(this, new CaretChangedEventArgs(r, true));
                     }                    
                 }
                 return 1;
             }
             if (m.Msg == this.msgUpdateIPHidden)
             {
-                if (d != null)
+                CaretChangedHandler hidden = d;
+                if (hidden != null)
                 {
                     // The hidden notice reuses the last known point, because the message carries
                     // no coordinates.
-                    d(this, new CaretChangedEventArgs(ptLastCaret, false));
+                    hidden(this, new CaretChangedEventArgs(ptLastCaret, false));
                 }
                 return 1;
             }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Threading;
 using MS.Internal.Hoolie;
@@ -19,6 +20,24 @@ namespace Hoolie.Tests
                 this.keys.Add(e);
             }
             return true;
+        }
+
+        /// <summary>
+        /// A hook whose key data comes from the test, handed to ProcessHookData as the native hook
+        /// procedure hands it.
+        /// </summary>
+        private class FedHook : KeyboardLLHook
+        {
+            internal FedHook() : base(0)
+            {
+            }
+
+            internal bool Feed(Win32.Message message, int virtualKey)
+            {
+                Win32.KBDLLHOOKCLASS data = new Win32.KBDLLHOOKCLASS();
+                data.vkCode = virtualKey;
+                return this.ProcessHookData(this, new HookEventArgs(new IntPtr((int)message), data));
+            }
         }
 
         private KeyboardLLHook.KeyLLEventArgs TypeAndCatch(string keys, int keyValue)
@@ -68,6 +87,21 @@ namespace Hoolie.Tests
             hook.AddOnKeyLLDown(this.KeyDown);
             this.TypeAndCatch("d", 0x44);
             hook.RemoveOnKeyLLDown(this.KeyDown);
+        }
+
+        [Fact]
+        public void AHandlerThatBlocksTheKeyBlocksItWhateverTheOthersReturn()
+        {
+            FedHook hook = new FedHook();
+            KeyboardLLHook.KeyLLEventHandler block = delegate(object sender, KeyboardLLHook.KeyLLEventArgs e) { return false; };
+            hook.AddOnKeyLLDown(block);
+            hook.AddOnKeyLLDown(this.KeyDown);
+            bool passed = hook.Feed(Win32.Message.WM_KEYDOWN, 0x41);
+            hook.RemoveOnKeyLLDown(this.KeyDown);
+            hook.RemoveOnKeyLLDown(block);
+
+            Assert.False(passed);
+            Assert.Equal(0x41, Assert.Single(this.keys).KeyValue);
         }
     }
 }

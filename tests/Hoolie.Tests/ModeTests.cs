@@ -99,6 +99,18 @@ namespace Hoolie.Tests
         }
 
         [Fact]
+        public void AQueuedModeBecomesTheCurrentModeWhenItsTimerFires()
+        {
+            Bar.Start();
+            Bar.SetMode(ModeSwitch.Modes.On);
+            Bar.Invoke(() => ModeSwitch.SwitchModes(ModeSwitch.Modes.Sleep, false));
+            Assert.Equal(ModeSwitch.Modes.On, ModeSwitch.CurrentMode);
+            WaitForState(HoolieUI.RecoState.Sleeping);
+            Assert.Equal(ModeSwitch.Modes.Sleep, ModeSwitch.CurrentMode);
+            Bar.SetMode(ModeSwitch.Modes.On);
+        }
+
+        [Fact]
         public void EachModeSetsTheRecognizers()
         {
             Bar.Start();

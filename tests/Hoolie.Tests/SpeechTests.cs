@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Reflection;
 using System.Speech.Recognition;
 using MS.Internal.Hoolie;
 using MS.Internal.Hoolie.UI;
@@ -85,6 +86,28 @@ namespace Hoolie.Tests
                 Assert.Same(first.NextElement, AudioMeter.DisplayBase);
                 Assert.Equal(30, first.Volume);
                 bar.speech.AudioContentChanged(null, new AudioContentChangedEventArgs(AudioContent.Silence));
+            });
+        }
+
+        [Fact]
+        public void MeterRingFollowsEachNewBarCount()
+        {
+            Bar.Start();
+            MethodInfo changeSize = typeof(AudioMeter).GetMethod("VolumeBarListChangeSize", BindingFlags.NonPublic | BindingFlags.Static);
+            int full = HoolieUI.HoolieUIShape.NumAudioBarsInList;
+            Bar.Invoke(() =>
+            {
+                foreach (int size in new int[] { full / 2, full / 4, full })
+                {
+                    changeSize.Invoke(null, new object[] { AudioMeter.DisplayBase, size });
+                    int length = 1;
+                    for (AudioBar bar = AudioMeter.DisplayBase.NextElement; bar != AudioMeter.DisplayBase; bar = bar.NextElement)
+                    {
+                        length++;
+                    }
+                    Assert.Equal(size, length);
+                }
+                AudioMeter.Reset();
             });
         }
 
