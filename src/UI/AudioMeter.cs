@@ -255,14 +255,14 @@ namespace MS.Internal.Hoolie.UI
             }
         }
 
-        private static void VolumeBarListShrink(AudioBar insert, int ulBarsRemove)
+        private static void VolumeBarListShrink(AudioBar insert, int numBarsToRemove)
         {
             // Removes at most numValidVolumeBars - 1 bars, so at least one bar always remains.
-            ulBarsRemove = Math.Min(ulBarsRemove, numValidVolumeBars - 1);
+            numBarsToRemove = Math.Min(numBarsToRemove, numValidVolumeBars - 1);
             
             AudioBar temp = insert.NextElement;
 
-            for (int i = 0; i < ulBarsRemove; i++)
+            for (int i = 0; i < numBarsToRemove; i++)
             {
                 // If the base bar is removed, the base moves to the next bar so drawing never
                 // starts from an unlinked bar.
@@ -270,9 +270,9 @@ namespace MS.Internal.Hoolie.UI
                 {
                     barDisplayBase = barDisplayBase.NextElement;
                 }
-                AudioBar tempNext = temp;
+                AudioBar barToRemove = temp;
                 temp = temp.NextElement;
-                tempNext.RemoveListItem();
+                barToRemove.RemoveListItem();
             }
         }
 

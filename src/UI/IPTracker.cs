@@ -21,8 +21,8 @@ namespace MS.Internal.Hoolie.UI
         private const string strRegKey = @"Software\Microsoft\CaretTracking";
         private const string strWindowName = "SpeechMicrophoneBar";
         private const int WM_MOUSEACTIVATE = 0x0021;
-        private static CaretChangedHandler c;
-        private static CaretChangedHandler d;
+        private static CaretChangedHandler caretMoved;
+        private static CaretChangedHandler caretVisible;
         private int foregroundWindow = 0;
         private IntPtr hModule = IntPtr.Zero;
         private int hwndHoolie;
@@ -40,11 +40,11 @@ namespace MS.Internal.Hoolie.UI
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             add
             {
-                c += value;
+                caretMoved += value;
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             remove {
-                c -= value;
+                caretMoved -= value;
             }
         }
 
@@ -53,11 +53,11 @@ namespace MS.Internal.Hoolie.UI
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             add
             {
-                d += value;
+                caretVisible += value;
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             remove {
-                d -= value;
+                caretVisible -= value;
             }
         }
 
@@ -141,40 +141,39 @@ namespace MS.Internal.Hoolie.UI
                         
             if (m.Msg == this.msgUpdateIPRect)
             {
-                Point r;
                 // WParam packs the caret point as two signed 16-bit halves. For example,
                 // 0x00C80064 gives x = 100 and y = 200, and 0xFFFF gives -1 so multi-monitor
                 // coordinates can be negative.
                 int val = unchecked((int)m.WParam.ToInt64());
                 short xVal = (short) (val & 0xffff);
                 short yVal = (short) ((val >> 16) & 0xffff);
-                r = new Point(xVal, yVal);
+                Point caretPoint = new Point(xVal, yVal);
                                   
                 // A changed point raises CaretMoved, while the same point only reports that the
                 // caret is still visible.
-                if (r != this.ptLastCaret)
+                if (caretPoint != this.ptLastCaret)
                 {
-                    CaretChangedHandler moved = c;
+                    CaretChangedHandler moved = caretMoved;
                     if (moved != null)
                     {
-                        moved(this, new CaretChangedEventArgs(r, true));
+                        moved(this, new CaretChangedEventArgs(caretPoint, true));
                     }
 
-                    ptLastCaret = r;
+                    ptLastCaret = caretPoint;
                 }
                 else
                 {
-                    CaretChangedHandler visible = d;
+                    CaretChangedHandler visible = caretVisible;
                     if (visible != null)
                     {
-                        visible(this, new CaretChangedEventArgs(r, true));
+                        visible(this, new CaretChangedEventArgs(caretPoint, true));
                     }                    
                 }
                 return 1;
             }
             if (m.Msg == this.msgUpdateIPHidden)
             {
-                CaretChangedHandler hidden = d;
+                CaretChangedHandler hidden = caretVisible;
                 if (hidden != null)
                 {
                     // The hidden notice reuses the last known point, because the message carries
@@ -204,7 +203,7 @@ namespace MS.Internal.Hoolie.UI
         {
             if (this.trackingIP)
             {
-                int result = NativeMethods.EndTracking(strWindowName);
+                NativeMethods.EndTracking(strWindowName);
             }
         }
 
@@ -212,7 +211,7 @@ namespace MS.Internal.Hoolie.UI
         {
             if (this.trackingIP)
             {
-                int result = NativeMethods.StartTracking(strWindowName, this.hwndHoolie);
+                NativeMethods.StartTracking(strWindowName, this.hwndHoolie);
             }
         }
 
