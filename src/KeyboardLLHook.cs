@@ -346,7 +346,7 @@ namespace MS.Internal.Hoolie
             Win32.KBDLLHOOKCLASS data = (Win32.KBDLLHOOKCLASS)raw.LParam;
             int message = (int)raw.WParam;
 
-            KeyLLEventArgs e = new Hoolie.KeyboardLLHook.KeyLLEventArgs(data, message);
+            KeyLLEventArgs e = new KeyLLEventArgs(data, message);
 
             e.modifiers = raw.Modifiers;
 
