@@ -134,7 +134,7 @@ namespace MS.Internal.Hoolie.UI
             currentRecoStage = HoolieUI.RecoStage.WaitingForCommand;
             bScrapingActive = false;
             bModeSwitchMenuActive = false;
-            spinnerAngle = 315;
+            spinnerAngle = cSpinnerStartAngle;
         }
 
         /// <summary>
@@ -371,7 +371,7 @@ namespace MS.Internal.Hoolie.UI
             if ((stringToDraw != null) && (stringToDraw.Length > 0))
             {
                 int fontSize = 10;
-                Font font = new Font("Trebuchet MS", (float)fontSize, FontStyle.Regular);
+                Font font = new Font(TextFontName, fontSize, FontStyle.Regular);
                 StringFormat drawFormat = Instance.TextWithEllipseStrFmt;
                 grfx.TextRenderingHint = TextRenderingHint.ClearTypeGridFit;
                 grfx.DrawString(stringToDraw, font, Instance.HypothesisTextBrush, rectText, drawFormat);
@@ -418,11 +418,11 @@ namespace MS.Internal.Hoolie.UI
             if (bModeSwitchMenuActive)
             {
                 grfx.DrawImage(HoolieUI.HoolieUIResources.ModeSideBitmap, HoolieUI.HoolieUIShape.RectModeButton);
-                this.DrawModeMenuItem(grfx, "On", brush, HoolieUI.HoolieUIShape.RectModeMenuOn, strFmt);
-                this.DrawModeMenuItem(grfx, "Off", brush, HoolieUI.HoolieUIShape.RectModeMenuOff, strFmt);
-                this.DrawModeMenuItem(grfx, "Sleep", brush, HoolieUI.HoolieUIShape.RectModeMenuSleep, strFmt);
-                grfx.DrawString("|", Instance.ModeMenuFont, brush, HoolieUI.HoolieUIShape.RectModeMenuSeparatorLeft, strFmt);
-                grfx.DrawString("|", Instance.ModeMenuFont, brush, HoolieUI.HoolieUIShape.RectModeMenuSeparatorRight, strFmt);
+                this.DrawModeMenuItem(grfx, Common.Strings.strModeSwitchOn, brush, HoolieUI.HoolieUIShape.RectModeMenuOn, strFmt);
+                this.DrawModeMenuItem(grfx, Common.Strings.strModeSwitchOff, brush, HoolieUI.HoolieUIShape.RectModeMenuOff, strFmt);
+                this.DrawModeMenuItem(grfx, Common.Strings.strModeSwitchSleep, brush, HoolieUI.HoolieUIShape.RectModeMenuSleep, strFmt);
+                grfx.DrawString(Common.Strings.strModeSwitchSeparator, Instance.ModeMenuFont, brush, HoolieUI.HoolieUIShape.RectModeMenuSeparatorLeft, strFmt);
+                grfx.DrawString(Common.Strings.strModeSwitchSeparator, Instance.ModeMenuFont, brush, HoolieUI.HoolieUIShape.RectModeMenuSeparatorRight, strFmt);
             }
             else
             {
@@ -523,7 +523,7 @@ namespace MS.Internal.Hoolie.UI
             }
             if ((str2 != null) && (str2.Length > 0))
             {
-                int fontSize = 13;
+                int fontSize = TextFontSize;
                 Font font = null;
                 StringFormat drawFormat = Instance.TextStrFmt;
                 int charactersFitted = 0;
@@ -534,9 +534,9 @@ namespace MS.Internal.Hoolie.UI
                 // still fills 2 or more lines, it draws at 8 pt with ellipsis trimming instead.
                 while (charactersFitted < str2.Length)
                 {
-                    font = new Font("Trebuchet MS", (float)fontSize, FontStyle.Regular);
+                    font = new Font(TextFontName, fontSize, FontStyle.Regular);
                     grfx.MeasureString(str2, font, stringRectangle.Size, drawFormat, out charactersFitted, out linesFilled);
-                    if ((fontSize <= 8) && (linesFilled >= 2))
+                    if ((fontSize <= MinimumTextFontSize) && (linesFilled >= 2))
                     {
                         drawFormat = Instance.TextWithEllipseStrFmt;
                         break;
@@ -620,9 +620,9 @@ namespace MS.Internal.Hoolie.UI
 
         private void InitGraphicsObjects()
         {
-            this.ModeMenuFont = new Font("Trebuchet MS", 8f, FontStyle.Regular);
-            this.ModeMenuBoldFont = new Font("Trebuchet MS", 8f, FontStyle.Bold);
-            this.CorrectionButtonFont = new Font("Trebuchet MS", 8f, FontStyle.Regular);
+            this.ModeMenuFont = new Font(TextFontName, ModeMenuFontSize, FontStyle.Regular);
+            this.ModeMenuBoldFont = new Font(TextFontName, ModeMenuBoldFontSize, FontStyle.Bold);
+            this.CorrectionButtonFont = new Font(CorrectionButtonFontName, CorrectionButtonFontSize, FontStyle.Regular);
             // NoClip lets glyphs draw past RectText. LineLimit keeps only whole lines, which makes
             // MeasureString's charactersFitted count drop when a line does not fit. DrawText
             // relies on this to decide when to shrink the font.
@@ -675,7 +675,7 @@ namespace MS.Internal.Hoolie.UI
             base.AccessibleRole = AccessibleRole.Application;
             base.AutoScaleBaseSize = new Size(5, 13);
             this.BackColor = Color.Red;
-            base.ClientSize = new Size(270, 0x40);
+            base.ClientSize = new Size(270, 64);
             base.ControlBox = false;
             base.FormBorderStyle = FormBorderStyle.None;
             base.MaximizeBox = false;
@@ -695,7 +695,7 @@ namespace MS.Internal.Hoolie.UI
         {
             HoolieUI.HoolieUIShape.SetWindowShape();
             processingTimer = new Timer();
-            processingTimer.Interval = 0x7d;
+            processingTimer.Interval = cProcessingSpinnerTick;
             processingTimer.Tick += new EventHandler(HoolieUI.ProcessingTimerTick);
             HoolieUI.HoolieUIResources.MakeBitmapsTransparent();
             HoolieUI.HoolieUIRecoState.SetStateImages();
@@ -728,12 +728,12 @@ namespace MS.Internal.Hoolie.UI
         private static void MeasureModeMenuRectangles()
         {
             Graphics grfx = Instance.CreateGraphics();
-            SizeRectangleToFitText(grfx, ref HoolieUI.HoolieUIShape.RectModeMenuOff, "Off");
-            SizeRectangleToFitText(grfx, ref HoolieUI.HoolieUIShape.RectModeMenuOn, "On");
-            SizeRectangleToFitText(grfx, ref HoolieUI.HoolieUIShape.RectModeMenuSleep, "Sleep");
-            SizeRectangleToFitText(grfx, ref HoolieUI.HoolieUIShape.RectModeMenuSeparatorLeft, "|");
-            SizeRectangleToFitText(grfx, ref HoolieUI.HoolieUIShape.RectModeMenuSeparatorRight, "|");
-            SizeRectangleToFitText(grfx, ref HoolieUI.HoolieUIShape.RectModeSwitchMenuClosed, "Sleep");
+            SizeRectangleToFitText(grfx, ref HoolieUI.HoolieUIShape.RectModeMenuOff, Common.Strings.strModeSwitchOff);
+            SizeRectangleToFitText(grfx, ref HoolieUI.HoolieUIShape.RectModeMenuOn, Common.Strings.strModeSwitchOn);
+            SizeRectangleToFitText(grfx, ref HoolieUI.HoolieUIShape.RectModeMenuSleep, Common.Strings.strModeSwitchSleep);
+            SizeRectangleToFitText(grfx, ref HoolieUI.HoolieUIShape.RectModeMenuSeparatorLeft, Common.Strings.strModeSwitchSeparator);
+            SizeRectangleToFitText(grfx, ref HoolieUI.HoolieUIShape.RectModeMenuSeparatorRight, Common.Strings.strModeSwitchSeparator);
+            SizeRectangleToFitText(grfx, ref HoolieUI.HoolieUIShape.RectModeSwitchMenuClosed, Common.Strings.strModeSwitchSleep);
             grfx.Dispose();
         }
 
@@ -764,8 +764,7 @@ namespace MS.Internal.Hoolie.UI
 
         protected void MenuPopupEventHandler(object sender, EventArgs e)
         {
-            MenuItem item = new MenuItem();
-            item = (ModeSwitch.CurrentMode == ModeSwitch.Modes.On) ? this.menuItemSpeechOn : ((ModeSwitch.CurrentMode == ModeSwitch.Modes.Off) ? this.menuItemSpeechOff : this.menuItemSpeechSleeping);
+            MenuItem item = (ModeSwitch.CurrentMode == ModeSwitch.Modes.On) ? this.menuItemSpeechOn : ((ModeSwitch.CurrentMode == ModeSwitch.Modes.Off) ? this.menuItemSpeechOff : this.menuItemSpeechSleeping);
             this.menuItemSpeechOn.Checked = item == this.menuItemSpeechOn;
             this.menuItemSpeechOff.Checked = item == this.menuItemSpeechOff;
             this.menuItemSpeechSleeping.Checked = item == this.menuItemSpeechSleeping;
@@ -870,7 +869,7 @@ namespace MS.Internal.Hoolie.UI
             NativeMethods.SetForegroundWindow(foregroundWindow.ToInt32());
             invalidateMethodInvoker = new MethodInvoker(this.InvalidateInstance);
             sleepToOnTimer = new Timer();
-            sleepToOnTimer.Interval = 500;
+            sleepToOnTimer.Interval = cSleepToOnTimerDelay;
             sleepToOnTimer.Tick += new EventHandler(HoolieUI.WakeUpAsynchronously);
             // Mono sends no WM_SIZE when the form is first shown, so the bar fades in from here.
             this.ShowMicrophoneBar(true, true);
@@ -1020,8 +1019,8 @@ namespace MS.Internal.Hoolie.UI
                 {
                     grfx.DrawImage(HoolieUI.HoolieUIResources.ButtonBitmap, HoolieUI.HoolieUIShape.ptMicButton);
                 }
-                grfx.DrawString("Correct it", Instance.CorrectionButtonFont, Instance.CorrectDeleteTextBrush, HoolieUI.HoolieUIShape.RectCorrectButton, Instance.CorrectionButtonStrFmt);
-                grfx.DrawString("Delete it", Instance.CorrectionButtonFont, Instance.CorrectDeleteTextBrush, HoolieUI.HoolieUIShape.RectDeleteButton, Instance.CorrectionButtonStrFmt);
+                grfx.DrawString(Common.Strings.strCorrectItButton, Instance.CorrectionButtonFont, Instance.CorrectDeleteTextBrush, HoolieUI.HoolieUIShape.RectCorrectButton, Instance.CorrectionButtonStrFmt);
+                grfx.DrawString(Common.Strings.strDeleteItButton, Instance.CorrectionButtonFont, Instance.CorrectDeleteTextBrush, HoolieUI.HoolieUIShape.RectDeleteButton, Instance.CorrectionButtonStrFmt);
                 // The arrow line's end points are chosen by orientation, so both arrays must hold
                 // an entry for every ArrowOrientation value used.
                 grfx.DrawLine(this.SawtoothPen, HoolieUI.HoolieUIShape.SawtoothStartPoints[(int)this.orientationCurrent], HoolieUI.HoolieUIShape.SawtoothEndPoints[(int)this.orientationCurrent]);
@@ -1060,8 +1059,8 @@ namespace MS.Internal.Hoolie.UI
         /// </summary>
         internal static void ProcessingTimerTick(object obj, EventArgs ea)
         {
-            spinnerAngle = (spinnerAngle + 0x2d) % 360;
-            if (isSpinnerStopQueued && (spinnerAngle == 0x13b))
+            spinnerAngle = (spinnerAngle + 45) % 360;
+            if (isSpinnerStopQueued && (spinnerAngle == cSpinnerStartAngle))
             {
                 isSpinnerStopQueued = false;
                 isSpinnerActive = false;
@@ -1088,8 +1087,7 @@ namespace MS.Internal.Hoolie.UI
             Graphics g = Instance.CreateGraphics();
             int top = HoolieUI.HoolieUIShape.RectModeSwitchMenuOpen.Top;
             int left = HoolieUI.HoolieUIShape.RectModeSwitchMenuOpen.Left;
-            HoolieUI.RecoState state = recoState;
-            switch (state)
+            switch (recoState)
             {
                 case HoolieUI.RecoState.On:
                     rects[0] = HoolieUI.HoolieUIShape.RectModeMenuOn;
@@ -1124,28 +1122,27 @@ namespace MS.Internal.Hoolie.UI
             // written back to the static fields.
             HoolieUI.HoolieUIShape.RectModeMenuSeparatorLeft = rects[1];
             HoolieUI.HoolieUIShape.RectModeMenuSeparatorRight = rects[3];
-            state = recoState;
-            switch (state)
+            switch (recoState)
             {
                 case HoolieUI.RecoState.On:
                     HoolieUI.HoolieUIShape.RectModeMenuOn = rects[0];
                     HoolieUI.HoolieUIShape.RectModeMenuOff = rects[2];
                     HoolieUI.HoolieUIShape.RectModeMenuSleep = rects[4];
-                    SizeRectangleToFitText(g, ref HoolieUI.HoolieUIShape.RectModeSwitchMenuClosed, "On");
+                    SizeRectangleToFitText(g, ref HoolieUI.HoolieUIShape.RectModeSwitchMenuClosed, Common.Strings.strModeSwitchOn);
                     break;
 
                 case HoolieUI.RecoState.Off:
                     HoolieUI.HoolieUIShape.RectModeMenuOff = rects[0];
                     HoolieUI.HoolieUIShape.RectModeMenuOn = rects[2];
                     HoolieUI.HoolieUIShape.RectModeMenuSleep = rects[4];
-                    SizeRectangleToFitText(g, ref HoolieUI.HoolieUIShape.RectModeSwitchMenuClosed, "Off");
+                    SizeRectangleToFitText(g, ref HoolieUI.HoolieUIShape.RectModeSwitchMenuClosed, Common.Strings.strModeSwitchOff);
                     break;
 
                 case HoolieUI.RecoState.Sleeping:
                     HoolieUI.HoolieUIShape.RectModeMenuSleep = rects[0];
                     HoolieUI.HoolieUIShape.RectModeMenuOn = rects[2];
                     HoolieUI.HoolieUIShape.RectModeMenuOff = rects[4];
-                    SizeRectangleToFitText(g, ref HoolieUI.HoolieUIShape.RectModeSwitchMenuClosed, "Sleep");
+                    SizeRectangleToFitText(g, ref HoolieUI.HoolieUIShape.RectModeSwitchMenuClosed, Common.Strings.strModeSwitchSleep);
                     break;
             }
             g.Dispose();
@@ -1214,9 +1211,9 @@ namespace MS.Internal.Hoolie.UI
         /// </summary>
         private static void SizeRectangleToFitText(Graphics g, ref Rectangle rect, string text)
         {
-            SizeF ef = g.MeasureString(text, Instance.ModeMenuBoldFont, 150, Instance.ModeSwitchStrFmt);
-            rect.Width = (int)Math.Round((double)(ef.Width + 4f));
-            rect.Height = (int)Math.Round((double)(ef.Height + 2f));
+            SizeF textSize = g.MeasureString(text, Instance.ModeMenuBoldFont, 150, Instance.ModeSwitchStrFmt);
+            rect.Width = (int)Math.Round(textSize.Width + 4f);
+            rect.Height = (int)Math.Round(textSize.Height + 2f);
         }
 
         private void StartDragging(Point pt)
@@ -1237,7 +1234,7 @@ namespace MS.Internal.Hoolie.UI
                 isSpinnerActive = true;
                 isSpinnerStopQueued = false;
                 processingTimer.Stop();
-                spinnerAngle = 0x13b;
+                spinnerAngle = cSpinnerStartAngle;
                 processingTimer.Start();
             }
         }
@@ -1301,7 +1298,7 @@ namespace MS.Internal.Hoolie.UI
         /// </summary>
         internal static void UpdateUIState(HoolieUI.RecoState recoState)
         {
-            HoolieUIResources.SetTrayIconText("Speech is " + recoState.ToString());
+            HoolieUIResources.SetTrayIconText(Common.Strings.strSpeechIs + recoState.ToString());
             HoolieUIRecoState.UpdateUIRecoState(recoState);
             UpdateUIStage(HoolieUI.RecoStage.WaitingForCommand);
             Instance.FastHideRecoPopout();
@@ -1337,7 +1334,7 @@ namespace MS.Internal.Hoolie.UI
         /// </summary>
         protected override void WndProc(ref Message msg)
         {
-            bool flag = false;
+            bool passToBase = false;
             switch (msg.Msg)
             {
                 // WM_CLOSE.
@@ -1363,7 +1360,7 @@ namespace MS.Internal.Hoolie.UI
                             return;
 
                         default:
-                            flag = true;
+                            passToBase = true;
                             break;
                     }
                     break;
@@ -1402,14 +1399,14 @@ namespace MS.Internal.Hoolie.UI
                             this.ShowMicrophoneBar(true, true);
                             return;
                     }
-                    flag = true;
+                    passToBase = true;
                     break;
 
                 default:
-                    flag = true;
+                    passToBase = true;
                     break;
             }
-            if (flag && ((this.caretTracker == null) || (this.caretTracker.IPTrackerWindowProc(msg) == 0)))
+            if (passToBase && ((this.caretTracker == null) || (this.caretTracker.IPTrackerWindowProc(msg) == 0)))
             {
                 base.WndProc(ref msg);
             }
@@ -1501,12 +1498,12 @@ namespace MS.Internal.Hoolie.UI
             }
 
             /// <summary>
-            /// A popout that opens downward (Direction 0) adds its height to the bottom edge used
+            /// A popout that opens downward (Direction Below) adds its height to the bottom edge used
             /// for the screen-edge test.
             /// </summary>
             private void AdjustBottomEdgeForOrientation(ref int bottomEdge)
             {
-                if ((HoolieUI.Instance.recoPopout != null) && HoolieUI.Instance.recoPopout.Visible && ((int)HoolieUI.Instance.recoPopout.Direction == 0))
+                if ((HoolieUI.Instance.recoPopout != null) && HoolieUI.Instance.recoPopout.Visible && (HoolieUI.Instance.recoPopout.Direction == UIPopout.PopoutDirection.Below))
                 {
                     int popoutHeight = HoolieUI.Instance.recoPopout.Height;
                     bottomEdge += popoutHeight;
@@ -1523,7 +1520,7 @@ namespace MS.Internal.Hoolie.UI
                 if ((HoolieUI.Instance.recoPopout != null) && HoolieUI.Instance.recoPopout.Visible)
                 {
                     Rectangle workingArea = SystemInformation.WorkingArea;
-                    if ((int)HoolieUI.Instance.recoPopout.Direction == 0)
+                    if (HoolieUI.Instance.recoPopout.Direction == UIPopout.PopoutDirection.Below)
                     {
                         // Example: a working area 1000 high, a bar at y = 900 that is 76 high, and
                         // a 100-high popout give a bottom of 1076, so the bar moves up by 76.
@@ -1988,18 +1985,18 @@ namespace MS.Internal.Hoolie.UI
                 switch (recoState)
                 {
                     case HoolieUI.RecoState.On:
-                        this.ModeSwitchText = "On";
-                        this.ModeMenuText = "On | Sleep | Off";
+                        this.ModeSwitchText = Common.Strings.strModeSwitchOn;
+                        this.ModeMenuText = Common.Strings.strOnModeMenuText;
                         break;
 
                     case HoolieUI.RecoState.Off:
-                        this.ModeSwitchText = "Off";
-                        this.ModeMenuText = "Off | On | Sleep";
+                        this.ModeSwitchText = Common.Strings.strModeSwitchOff;
+                        this.ModeMenuText = Common.Strings.strOffModeMenuText;
                         break;
 
                     case HoolieUI.RecoState.Sleeping:
-                        this.ModeSwitchText = "Sleep";
-                        this.ModeMenuText = "Sleep | Off | On";
+                        this.ModeSwitchText = Common.Strings.strModeSwitchSleep;
+                        this.ModeMenuText = Common.Strings.strSleepModeMenuText;
                         break;
                 }
             }
@@ -2159,7 +2156,7 @@ namespace MS.Internal.Hoolie.UI
                 HoolieUI.trayIcon = new NotifyIcon(HoolieUI.Instance.components);
                 HoolieUI.trayIcon.Icon = trayIcons[1];
                 HoolieUI.trayIcon.ContextMenu = HoolieUI.Instance.contextMenuNotify;
-                HoolieUI.trayIcon.Text = "Speech is On";
+                HoolieUI.trayIcon.Text = Common.Strings.strSpeechIsOn;
                 HoolieUI.trayIcon.Visible = false;
                 HoolieUI.trayIcon.DoubleClick += new EventHandler(NotifyIconDoubleClick);
             }
@@ -2446,14 +2443,14 @@ namespace MS.Internal.Hoolie.UI
         {
             private const int cRecoTimerInterval = 1500;
             private const int cSilenceTimerInterval = 1000;
-            private const AudioContent cContentStopped = (AudioContent)0;
-            private const AudioContent cContentSilence = (AudioContent)1;
-            private const AudioContent cContentNoise = (AudioContent)2;
-            private const AudioContent cContentSpeech = (AudioContent)3;
-            private const ResultType cResultRecognized = (ResultType)1;
-            private const ResultType cResultFalseRecognition = (ResultType)2;
-            private const ResultType cResultRejected = (ResultType)3;
-            private const ResultType cResultRecognizedOther = (ResultType)4;
+            private const AudioContent cContentStopped = AudioContent.Stopped;
+            private const AudioContent cContentSilence = AudioContent.Silence;
+            private const AudioContent cContentNoise = AudioContent.Noise;
+            private const AudioContent cContentSpeech = AudioContent.Speech;
+            private const ResultType cResultRecognized = ResultType.Recognized;
+            private const ResultType cResultFalseRecognition = ResultType.FalseRecognition;
+            private const ResultType cResultRejected = ResultType.Rejected;
+            private const ResultType cResultRecognizedOther = ResultType.RecognizedOther;
             private bool bReceivedSpeech;
             private bool isIdle;
             private AudioContent lastAudioState;
