@@ -93,7 +93,7 @@ namespace MS.Internal.Hoolie
         internal static readonly string SpeechPreconditionsNamespace  = "MS.Internal.Hoolie.Commanding.SpeechPreconditions";
         internal static readonly string SpeechSlotsNamespace          = "MS.Internal.Hoolie.Commanding.SpeechSlots";
       
-        private static System.Speech.Recognition.SystemRecognizer sysReco = null;
+        private static SystemRecognizer sysReco = null;
 
         /// <summary>
         /// Used by the command router to look up instances from their types.

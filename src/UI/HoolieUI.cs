@@ -836,7 +836,7 @@ namespace MS.Internal.Hoolie.UI
         /// Hides the bar and popout before cleanup so nothing paints using objects that are being
         /// disposed.
         /// </summary>
-        protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
+        protected override void OnClosing(CancelEventArgs e)
         {
             base.Visible = false;
             Instance.FastHideRecoPopout();
